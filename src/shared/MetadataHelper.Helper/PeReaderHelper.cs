@@ -66,5 +66,11 @@ namespace Microsoft.Cci.Helper
             }
             return xml.OuterXml;
         }
+
+        private static IEnumerable<IReference> GetClassDefinitions(IModule aModule)
+        {
+            return aModule.GetAllTypes()
+                .Where(t => t.Attributes.Any(a => kRegisterTypes.Contains(((object)a.Type).ToString())));
+        }
     }
 }
