@@ -33,17 +33,17 @@ namespace Microsoft.Cci.Helper
         {
             using (var _host = new DefaultWindowsRuntimeHost(unify: true))
             {
-                var _module = _host.LoadUnitFrom(aFileName) as IModule;
+                var _module = _host.LoadUnitFrom(aFileName);
 
                 var _classDefs = GetClassDefinitions(_module);
 
                 return _classDefs
                     .Select(cd => {
-                        ICustomAttribute att = ((IReference)cd).Attributes
-                            .FirstOrDefault(a => ((object)a.Type).ToString()
+                        ICustomAttribute att = cd.Attributes
+                            .FirstOrDefault(a => a.Type.ToString()
                                 .Equals(kThreadingAtt, StringComparison.OrdinalIgnoreCase));
-                        var threadVal = att != null ? (ThreadingModel)((IMetadataConstant)att.Arguments.First()).Value : ThreadingModel.both;
-                        return new ActivatableObjectInfo() { Id = ((object)cd).ToString(), ThreadingModel = threadVal };
+                        var threadVal = att != null ? (ThreadingModel)att.Arguments.First().Value : ThreadingModel.both;
+                        return new ActivatableObjectInfo() { Id = cd.ToString(), ThreadingModel = threadVal };
                     })
                     .ToList();
             }
@@ -70,7 +70,7 @@ namespace Microsoft.Cci.Helper
         private static IEnumerable<IReference> GetClassDefinitions(IModule aModule)
         {
             return aModule.GetAllTypes()
-                .Where(t => t.Attributes.Any(a => kRegisterTypes.Contains(((object)a.Type).ToString())));
+                .Where(t => t.Attributes.Any(a => kRegisterTypes.Contains(a.Type.ToString())));
         }
     }
 }
